@@ -1,5 +1,4 @@
-// Plays the game's part: makes a small world, loads the module as SubModule.xml names it, starts
-// a campaign game, enters a raided village and lets the user choose options and pass time.
+// Plays the game's part: loads the module, enters a raided village, chooses options, passes time.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,10 +80,6 @@ namespace RebuildLootedVillages.Example
                 else if (line.StartsWith("wait ") && int.TryParse(line.Substring(5), out int hours) && hours > 0)
                 {
                     campaign.PassHours(hours);
-                }
-                else
-                {
-                    Console.WriteLine("Type an option's number, wait HOURS or quit.");
                 }
             }
         }

@@ -18,8 +18,7 @@ namespace RebuildLootedVillages
     internal class RebuildVillageBaseBehavior : CampaignBehaviorBase
     {
         /// <summary>
-        /// Held only in memory, since SyncData stores nothing; a save loaded mid-rebuild starts
-        /// with default values here.
+        /// Kept by SyncData, so a save loaded mid-rebuild goes on with the same wait.
         /// </summary>
         private CampaignTime _startTimeOfRebuilding;
 
@@ -135,6 +134,14 @@ namespace RebuildLootedVillages
 
         private void OnRebuildEnd()
         {
+            // Grain may be eaten during the wait; RebuildVillage then shows what is missing.
+            if (PartyBase.MainParty.ItemRoster.GetItemNumber(MBObjectManager.Instance.GetObject<ItemObject>("grain")) < 50 || PartyBase.MainParty.ItemRoster.GetItemNumber(MBObjectManager.Instance.GetObject<ItemObject>("hardwood")) < 50)
+            {
+                GameMenu.SwitchToMenu("rebuild_village_menu");
+                RebuildVillage();
+                return;
+            }
+
             // Restores the state first so the returned menu "village" matches a non-raided
             // settlement.
             ChangeVillageStateAction.ApplyBySettingToNormal(Settlement.CurrentSettlement);
@@ -178,6 +185,8 @@ namespace RebuildLootedVillages
 
         public override void SyncData(IDataStore dataStore)
         {
+            dataStore.SyncData("_startTimeOfRebuilding", ref _startTimeOfRebuilding);
+            dataStore.SyncData("_rebuildingDuration", ref _rebuildingDuration);
         }
     }
 }

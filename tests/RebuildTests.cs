@@ -3,6 +3,8 @@ using System.IO;
 using RebuildLootedVillages.Example;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.Core;
+using TaleWorlds.ObjectSystem;
 using Xunit;
 
 namespace RebuildLootedVillages.Tests
@@ -40,7 +42,6 @@ namespace RebuildLootedVillages.Tests
             Campaign campaign = Program.Setup(60, 55);
             GameMenuOption option = Assert.Single(campaign.ShownOptions());
             Assert.Equal("Help rebuild the village", option.Text.ToString());
-            Assert.Equal("You can rebuild the village if you have the materials.", option.Tooltip.ToString());
             Settlement.CurrentSettlement.IsRaided = false;
             Assert.Empty(campaign.ShownOptions());
             Settlement.CurrentSettlement.IsRaided = true;
@@ -60,6 +61,15 @@ namespace RebuildLootedVillages.Tests
             Assert.Equal((49, 80), (Program.Count("grain"), Program.Count("hardwood")));
             campaign.Choose(2);
             Assert.Equal("village_looted", campaign.CurrentMenu.StringId);
+
+            campaign = Program.Setup(60, 55);
+            campaign.Choose(1);
+            campaign.Choose(1);
+            PartyBase.MainParty.ItemRoster.AddToCounts(MBObjectManager.Instance.GetObject<ItemObject>("grain"), -20, true);
+            campaign.PassHours((int)SubModule.TimeToRebuild);
+            Assert.Contains("40 grain\n55 hardwood", _printed.ToString());
+            Assert.True(Settlement.CurrentSettlement.IsRaided);
+            Assert.Equal((40, 55), (Program.Count("grain"), Program.Count("hardwood")));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
-// A stand-in for the game's assemblies, not the game: only the members that the module calls,
-// plus the game's side that starts a campaign with a module, shows menus and passes time.
+// A stand-in for the game's API, not the game: what the module calls, and the game's side of menus.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,7 +76,7 @@ namespace TaleWorlds.Library
     public class InquiryData
     {
         public InquiryData(string titleText, string text, bool isAffirmativeOptionShown, bool isNegativeOptionShown, string affirmativeText, string negativeText, Action affirmativeAction, Action negativeAction)
-            => Lines = titleText + "\n" + text + "\n[" + affirmativeText + "]";
+            => Lines = titleText + "\n" + text;
 
         internal string Lines { get; }
     }
@@ -194,8 +193,6 @@ namespace TaleWorlds.CampaignSystem.GameMenus
 
         public List<GameMenuOption> Options { get; } = new List<GameMenuOption>();
 
-        public float TargetedWaitingHours { get; private set; }
-
         public float Progress { get; private set; }
 
         public bool IsWaitingAllowed { get; private set; }
@@ -213,11 +210,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             menu._condition?.Invoke(args);
         }
 
-        public void SetTargetedWaitingTimeAndInitialProgress(float hours, float progress)
-        {
-            TargetedWaitingHours = hours;
-            Progress = progress;
-        }
+        public void SetTargetedWaitingTimeAndInitialProgress(float hours, float progress) => Progress = progress;
 
         public void AllowWaitingAutomatically() => IsWaitingAllowed = true;
 
@@ -237,6 +230,7 @@ namespace TaleWorlds.CampaignSystem
 {
     public interface IDataStore
     {
+        void SyncData<T>(string key, ref T data);
     }
 
     public abstract class CampaignBehaviorBase
@@ -285,10 +279,7 @@ namespace TaleWorlds.CampaignSystem
             => Campaign.Current.Menus[menuId] = new GameMenu(menuId, text, init, condition, consequence, tick);
 
         public void AddGameMenuOption(string menuId, string optionId, string text, Func<MenuCallbackArgs, bool> condition, Action<MenuCallbackArgs> consequence, bool isLeave = false, int index = -1)
-        {
-            List<GameMenuOption> options = Campaign.Current.Menus[menuId].Options;
-            options.Insert(index < 0 || index > options.Count ? options.Count : index, new GameMenuOption(text, condition, consequence));
-        }
+            => Campaign.Current.Menus[menuId].Options.Add(new GameMenuOption(text, condition, consequence));
     }
 
     public class Campaign : GameType
