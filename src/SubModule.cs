@@ -21,8 +21,7 @@ namespace RebuildLootedVillages
             {
                 return;
             }
-            CampaignGameStarter campaignGameStarter = (CampaignGameStarter)gameStarterObject;
-            campaignGameStarter.AddBehavior(new RebuildVillageBaseBehavior());
+            ((CampaignGameStarter)gameStarterObject).AddBehavior(new RebuildVillageBaseBehavior());
         }
 
         protected override void OnSubModuleLoad()
@@ -44,15 +43,15 @@ namespace RebuildLootedVillages
             {
                 // Any read or parse failure is swallowed so a bad file leaves the default in
                 // place.
-                List<string> stringlist = File.ReadAllLines(ConfigFilePath).ToList();
-                string ss_nb_seconds = GetElementFromList(stringlist, "TimeToRebuild");
-                if (ss_nb_seconds != "")
+                List<string> lines = File.ReadAllLines(ConfigFilePath).ToList();
+                string hoursText = GetElementFromList(lines, "TimeToRebuild");
+                if (hoursText != "")
                 {
-                    int tmp_nb_seconds = Convert.ToInt32(ss_nb_seconds);
+                    int hours = Convert.ToInt32(hoursText);
                     // Values outside 12 to 96 hours are ignored rather than clamped, for example
                     // 200 keeps the current value.
-                    if (tmp_nb_seconds >= 12 && tmp_nb_seconds <= 96)
-                        TimeToRebuild = tmp_nb_seconds;
+                    if (hours >= 12 && hours <= 96)
+                        TimeToRebuild = hours;
                 }
             }
             catch
@@ -64,20 +63,20 @@ namespace RebuildLootedVillages
         /// Takes the first line whose text before its first "=" matches the name and returns the
         /// text after its last "=", trimmed; "TimeToRebuild = 48" gives "48".
         /// </summary>
-        private static string GetElementFromList(List<string> stringlist, string elementname)
+        private static string GetElementFromList(List<string> lines, string elementName)
         {
-            if (elementname == "")
+            if (elementName == "")
                 return "";
-            foreach (string str in stringlist)
+            foreach (string line in lines)
             {
-                if (!str.Contains("="))
+                if (!line.Contains("="))
                 {
                     continue;
                 }
 
-                string find_element = str.Split('=').First().Trim();
-                if (find_element == elementname)
-                    return str.Split('=').Last().Trim();
+                string name = line.Split('=').First().Trim();
+                if (name == elementName)
+                    return line.Split('=').Last().Trim();
             }
 
             return "";
