@@ -32,7 +32,7 @@ namespace RebuildLootedVillages
         {
             // Menus must be registered on every session launch because the listener is
             // non-serialized and game menus are not saved.
-            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, new Action<CampaignGameStarter>(AddRebuildMenuItems));
+            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, AddRebuildMenuItems);
         }
 
         private void AddRebuildMenuItems(CampaignGameStarter campaignGameStarter)
@@ -113,16 +113,15 @@ namespace RebuildLootedVillages
         {
             // Materials are counted here but removed only when the wait ends, so the party must
             // still hold them at that point.
-            int itemNumber = PartyBase.MainParty.ItemRoster.GetItemNumber(MBObjectManager.Instance.GetObject<ItemObject>("grain"));
-            int itemNumber2 = PartyBase.MainParty.ItemRoster.GetItemNumber(MBObjectManager.Instance.GetObject<ItemObject>("hardwood"));
-            if (itemNumber < 50 || itemNumber2 < 50)
+            int grainCount = PartyBase.MainParty.ItemRoster.GetItemNumber(MBObjectManager.Instance.GetObject<ItemObject>("grain"));
+            int hardwoodCount = PartyBase.MainParty.ItemRoster.GetItemNumber(MBObjectManager.Instance.GetObject<ItemObject>("hardwood"));
+            if (grainCount < 50 || hardwoodCount < 50)
             {
-                string text = "Insufficient Materials";
-                string text2 = "You do not possess the resources required.\n";
-                text2 += "You have:\n";
-                text2 = text2 + itemNumber + " grain\n";
-                text2 = text2 + itemNumber2 + " hardwood";
-                InformationManager.ShowInquiry(new InquiryData(text, text2, true, false, "OK", "", null, null), true);
+                string message = "You do not possess the resources required.\n";
+                message += "You have:\n";
+                message += grainCount + " grain\n";
+                message += hardwoodCount + " hardwood";
+                InformationManager.ShowInquiry(new InquiryData("Insufficient Materials", message, true, false, "OK", "", null, null), true);
             }
             else
             {
@@ -151,10 +150,9 @@ namespace RebuildLootedVillages
             // Removes exactly the 50 of each item that RebuildVillage required.
             PartyBase.MainParty.ItemRoster.AddToCounts(MBObjectManager.Instance.GetObject<ItemObject>("grain"), -50, true);
             PartyBase.MainParty.ItemRoster.AddToCounts(MBObjectManager.Instance.GetObject<ItemObject>("hardwood"), -50, true);
-            string text = "Village Rebuilt";
-            string text2 = "Your men have successfully rebuilt the village of " + Settlement.CurrentSettlement.Name + ".";
-            text2 += " The local notables were impressed with your generosity.";
-            InformationManager.ShowInquiry(new InquiryData(text, text2, true, false, "OK", "", null, null), true);
+            string message = "Your men have successfully rebuilt the village of " + Settlement.CurrentSettlement.Name + ".";
+            message += " The local notables were impressed with your generosity.";
+            InformationManager.ShowInquiry(new InquiryData("Village Rebuilt", message, true, false, "OK", "", null, null), true);
 
             GameMenu.SwitchToMenu("village");
         }
